@@ -104,7 +104,7 @@ namespace cryptows.classes {
         public IEnumerable<MdlPortfolioCoinStats> _portfolioCoinStats(string tokenString)
         {
                 var ClientNo = GetClientNo(tokenString);
-                var portfolioStats= new List<MdlPortfolioCoinStats>();
+                List<MdlPortfolioCoinStats> portfolioStats;
                 using (var _db = new CryptoContext()) {
                 try {
                         portfolioStats = _db.vwCryptoValue.Where(l => l.Client == ClientNo)
@@ -115,7 +115,7 @@ namespace cryptows.classes {
                                                 purchasevalue = Math.Round( cl.Sum(c => c.qnty*c.Price),3),
                                                 currentValue = Math.Round( cl.Sum(c => c.qnty * c.latestvalue),3),               
                                                 profit = Math.Round( cl.Sum(c => (c.qnty * c.latestvalue)-(c.qnty * c.Price)),3) 
-                                        }).ToList<MdlPortfolioCoinStats>();
+                                        }).ToList();
                         
                         
                 }
@@ -131,14 +131,9 @@ namespace cryptows.classes {
 
         private int GetAccno(int ClientNo,CryptoContext _db2)
         {
-              var Accno = 0;
-                           
                // FirstOrDefault returns 0 when the client has no account row, and only the first
                // matching account is used if there are several.
-               Accno = _db2.accMaster.Where(l => l.Client == ClientNo).Select(l => l.AccNo).FirstOrDefault();
-                
-
-                return Accno;
+               return _db2.accMaster.Where(l => l.Client == ClientNo).Select(l => l.AccNo).FirstOrDefault();
         }
         
         

@@ -11,8 +11,7 @@ namespace cryptows.classes
         public MdlCoinView CryptoCoinView(string TokenString, string HoldingId)
         {
             int _HoldingId;
-            decimal cost;
-            cost = 0;
+            decimal cost = 0;
             string CoinType = string.Empty;
             int.TryParse(HoldingId, out _HoldingId);
             // A missing or non-numeric holding id parses to 0 and is replaced by holding 1, so the
@@ -34,10 +33,9 @@ namespace cryptows.classes
                     // The holding's coin type keys every market data query below; if no row
                     // matches, it stays null and those queries return nothing.
                     CoinType = DB.CryptoHolding.Where(l => l.ID == _HoldingId).Select(l => l.CointType).FirstOrDefault();
-                    vwCryptoValueMCap CoinValues = new vwCryptoValueMCap();
                     // Newest row first, so Mcap reflects the latest market update for the coin;
                     // with no rows Mcap keeps its defaults.
-                    CoinValues = DB.vwCryptoValueMCap.OrderByDescending(cv => cv.last_updated).Where(l => l.id == CoinType).FirstOrDefault();
+                    vwCryptoValueMCap CoinValues = DB.vwCryptoValueMCap.OrderByDescending(cv => cv.last_updated).Where(l => l.id == CoinType).FirstOrDefault();
                     if(CoinValues!=null)
                     {
                             ret.Mcap.RecId = CoinValues.RecId;
@@ -91,11 +89,9 @@ namespace cryptows.classes
                     {
                         throw new AppException(ex.Message);
                     }                   
-                    MdlCoinTransaction P;
-                    P = new MdlCoinTransaction();
                     // The holding row itself stands as the single purchase transaction, marked
                     // with buysell 1.
-                    P = (from cl in DB.CryptoHolding
+                    MdlCoinTransaction P = (from cl in DB.CryptoHolding
                         where cl.ID == _HoldingId
                         select new MdlCoinTransaction
                         { id = cl.ID,
@@ -110,11 +106,9 @@ namespace cryptows.classes
                        cost = P.price;
                         
                     
-                    List<MdlCoinTransaction> SalesList;
-                    SalesList = new List<MdlCoinTransaction>();                        
                     // Each sale recorded against the holding becomes a transaction marked with
                     // buysell 0.
-                    SalesList = (from cl in DB.CryptoSales
+                    List<MdlCoinTransaction> SalesList = (from cl in DB.CryptoSales
                         where cl.holdingid == _HoldingId
                         select new MdlCoinTransaction
                         { 
