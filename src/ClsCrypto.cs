@@ -16,16 +16,16 @@ namespace cryptows.classes {
         {
                 int ClientNo = GetClientNo(TokenString);
                 MdlPortFolioStats _portfolio = new MdlPortFolioStats();
-                using (var _db2 = new CryptoContext()) {
-                var Accno = GetAccno(ClientNo, _db2);
+                using (var _db = new CryptoContext()) {
+                var Accno = GetAccno(ClientNo, _db);
                         try {
                                 // Holdings are filtered by client here but by account number in
                                 // the sales and invested queries below.
-                                _portfolio.HoldVal = (from i in _db2.vwCryptoValue 
+                                _portfolio.HoldVal = (from i in _db.vwCryptoValue 
                                                         where i.Client == ClientNo
                                                         select (i.qnty * i.latestvalue)).Sum();
                                                         
-                                _portfolio.HoldPurchased = (from i in _db2.vwCryptoValue 
+                                _portfolio.HoldPurchased = (from i in _db.vwCryptoValue 
                                                         where i.Client == ClientNo
                                                         select (i.qnty * i.Price)).Sum();
                                 _portfolio.HoldProfit = _portfolio.HoldVal - _portfolio.HoldPurchased;
@@ -45,8 +45,8 @@ namespace cryptows.classes {
                         // Sales are matched to their original holding so each sold quantity is
                         // costed at that holding's purchase price. Rows with zero or negative
                         // quantity are excluded.
-                        var sales = from t1 in _db2.CryptoHolding
-                                join t2 in _db2.CryptoSales on t1.ID equals t2.holdingid
+                        var sales = from t1 in _db.CryptoHolding
+                                join t2 in _db.CryptoSales on t1.ID equals t2.holdingid
                                 where t1.AccNo ==Accno && t2.qnty > 0
                                 select new { sold = (t2.qnty * t2.Price), boughtfor = (t2.qnty * t1.Price) };
                         // The query is not materialised, so each of these two sums runs it against
@@ -60,7 +60,7 @@ namespace cryptows.classes {
                         // Total invested counts every holding on the account at its purchase
                         // price, sold or not, so TotProfitperc compares combined held and sold
                         // profit with that full outlay.
-                        _portfolio.TotInvested = (from i in _db2.CryptoHolding 
+                        _portfolio.TotInvested = (from i in _db.CryptoHolding 
                                                         where i.AccNo == Accno
                                                         select (i.qnty * i.Price)).Sum();
                         _portfolio.TotProfit = _portfolio.HoldProfit + _portfolio.SoldProfit;
@@ -75,13 +75,13 @@ namespace cryptows.classes {
         //Get History to display on portfolio summary page
         public MdlPortfolioHistoryList _portfolioHistory(string tokenString, int NoDays) {
                 var ClientNo = GetClientNo(tokenString);
-                MdlPortfolioHistoryList x = new MdlPortfolioHistoryList();
-                x.AsAtDate = "";
+                MdlPortfolioHistoryList portfolioHistory = new MdlPortfolioHistoryList();
+                portfolioHistory.AsAtDate = "";
                 using (var _db = new CryptoContext()) {
                 try {
                         // NoDays counts back from the current local time, so 7 covers the last 168
                         // hours, not seven whole calendar days.
-                        x.coinHistory = _db.vwCryptoHistory.Where(l => l.Client == ClientNo && l.ValueDate > DateTime.Now.AddDays(NoDays*-1))
+                        portfolioHistory.coinHistory = _db.vwCryptoHistory.Where(l => l.Client == ClientNo && l.ValueDate > DateTime.Now.AddDays(NoDays*-1))
                                 .GroupBy(l => l.svaluedate)
                                         .Select(cl => new MdlPortfolioHistory {
                                                 valueDate = cl.First().svaluedate, 
@@ -99,7 +99,7 @@ namespace cryptows.classes {
 
 
 
-                return x;
+                return portfolioHistory;
         }
         public IEnumerable<MdlPortfolioCoinStats> _portfolioCoinStats(string tokenString)
         {
@@ -129,11 +129,11 @@ namespace cryptows.classes {
 
 
 
-        private int GetAccno(int ClientNo,CryptoContext _db2)
+        private int GetAccno(int ClientNo,CryptoContext _db)
         {
                // FirstOrDefault returns 0 when the client has no account row, and only the first
                // matching account is used if there are several.
-               return _db2.accMaster.Where(l => l.Client == ClientNo).Select(l => l.AccNo).FirstOrDefault();
+               return _db.accMaster.Where(l => l.Client == ClientNo).Select(l => l.AccNo).FirstOrDefault();
         }
         
         
