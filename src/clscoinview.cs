@@ -91,7 +91,7 @@ namespace cryptows.classes
                     }                   
                     // The holding row itself stands as the single purchase transaction, marked
                     // with buysell 1.
-                    MdlCoinTransaction P = (from cl in DB.CryptoHolding
+                    MdlCoinTransaction Purchase = (from cl in DB.CryptoHolding
                         where cl.ID == _HoldingId
                         select new MdlCoinTransaction
                         { id = cl.ID,
@@ -101,9 +101,9 @@ namespace cryptows.classes
                         price = cl.Price,
                         profit = 0
                         }).FirstOrDefault();
-                       ret.transactions.Add(P);
+                       ret.transactions.Add(Purchase);
                        // The purchase price taken here is the cost basis for every sale below.
-                       cost = P.price;
+                       cost = Purchase.price;
                         
                     
                     // Each sale recorded against the holding becomes a transaction marked with
@@ -119,20 +119,20 @@ namespace cryptows.classes
                         price = cl.Price,
                         profit = 0
                         }).ToList();
-                        foreach(MdlCoinTransaction T in SalesList)
+                        foreach(MdlCoinTransaction Sale in SalesList)
                         {
                             // Profit per sale is measured against the single purchase price, so a
                             // sale at 12.50 of 4 units bought at 10.00 gives (12.50 - 10.00) * 4 =
                             // 10.00.
-                            T.profit = (T.price - cost) * T.qnty;
+                            Sale.profit = (Sale.price - cost) * Sale.qnty;
                             // A zero purchase price leaves profitperc at its default, since
                             // dividing by cost would throw.
                             if(cost > 0)
                             {
-                                T.profitperc = (T.price - cost)/cost;
+                                Sale.profitperc = (Sale.price - cost)/cost;
                             }
                             
-                            ret.transactions.Add(T);
+                            ret.transactions.Add(Sale);
                         }
                        
                  
@@ -155,9 +155,9 @@ namespace cryptows.classes
         {
             UserService _userService = new UserService();
             string username = _userService.GetUserFromToken(tokenstring);
-            int _username;            
-            int.TryParse(username, out _username);
-            return _username;
+            int clientNo;            
+            int.TryParse(username, out clientNo);
+            return clientNo;
         }
     }
 }
